@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace NorteVel
+{
+    public interface IQrCodeScanningService
+    {
+        Task<string> ScanAsync();
+    }
+}

@@ -1,0 +1,89 @@
+namespace NorteVel
+{
+    using global::System;
+    using global::System.Reflection;
+    using global::Xamarin.Forms;
+    using global::Xamarin.Forms.Xaml;
+    
+    
+    public partial class MainPage : global::Xamarin.Forms.MasterDetailPage
+    {
+        public NorteVel.DB.DBConnection db = NorteVel.DB.DBConnection.Instance();
+        
+        public MainPage()
+        {
+            this.InitializeComponent();
+            this.db.IsConnect();
+            this.db.CreateDataBaseConfig();
+            this.Detail = new NavigationPage(new InventarioPage());
+        }
+        
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            var config = this.db.SelectConfig();
+            
+            if (!string.IsNullOrEmpty(config.CodUsu))
+            {
+                this.LiberaAplicativo();
+            }
+            else
+            {
+                this.BloqueiaAplicativo();
+            }
+        }
+        
+        protected override bool OnBackButtonPressed()
+        {
+            return true;
+        }
+        
+        private void BloqueiaAplicativo()
+        {
+            this.Detail = new NavigationPage(new TelviVo());
+            this.lblUsuario.Text = string.Empty;
+            this.btnEntrar.IsEnabled = true;
+            this.btnEntrar.IsVisible = true;
+            this.btnSair.IsEnabled = false;
+            this.btnSair.IsVisible = false;           
+            this.btnInventario.IsEnabled = false;
+        }
+        
+        private void LiberaAplicativo()
+        {
+            var config = this.db.SelectConfig();
+            this.lblUsuario.Text = config.Nome;
+            this.btnEntrar.IsEnabled = false;
+            this.btnEntrar.IsVisible = false;
+            this.btnSair.IsEnabled = true;
+            this.btnSair.IsVisible = true;
+            this.btnInventario.IsEnabled = true;
+        }
+        
+        private async void btnEntrar_Clicked(object sender, EventArgs e)
+        {
+            await this.Navigation.PushAsync(new LoginPage());
+        }
+        
+        private void btnSair_Clicked(object sender, EventArgs e)
+        {
+            var config = this.db.SelectConfig();
+            config.Nome = string.Empty;
+            config.CodUsu = string.Empty;
+            this.db.UpdateConfig(config);
+            this.BloqueiaAplicativo();
+        }
+
+        private void btnInventario_Clicked(object sender, EventArgs e)
+        {
+            this.Detail = new NavigationPage(new InventarioPage());
+            this.IsPresented = false;
+        }
+
+        private void btnConfig_Clicked(object sender, EventArgs e)
+        {
+            this.Detail = new NavigationPage(new ConfigPage());
+            this.IsPresented = false;
+        }
+    }
+}
