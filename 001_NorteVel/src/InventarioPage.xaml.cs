@@ -1,6 +1,6 @@
 using NorteVel.DB;
 using NorteVel.Models;
-using NorteVel.Models.Estoque;
+using static NorteVel.Models.Estoque;
 using System;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
