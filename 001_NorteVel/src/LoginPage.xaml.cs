@@ -39,7 +39,10 @@ namespace NorteVel
                         var config = db.SelectConfig();
                         config.CodUsu = usuario.usuarios[0].codusu;
                         config.Nome = usuario.usuarios[0].nome;
-                        db.UpdateConfig(config);
+                        if (!db.UpdateConfig(config))
+                        {
+                            throw new Exception("Não foi possível salvar as configurações.");
+                        }
                         await Navigation.PopAsync();
                     }
                     else
@@ -61,8 +64,9 @@ namespace NorteVel
             catch (Exception ex)
             {
                 // Any other failure, such as an empty usuarios list or an error from the settings
-                // database, only hides the indicator and shows no message.
+                // database, hides the indicator and shows its message.
                 indLoading.IsVisible = false;
+                await DisplayAlert("Erro", ex.Message, "Ok");
             }
         }
     }

@@ -70,8 +70,14 @@ namespace NorteVel
             var config = this.db.SelectConfig();
             config.Nome = string.Empty;
             config.CodUsu = string.Empty;
-            this.db.UpdateConfig(config);
-            this.BloqueiaAplicativo();
+            if (this.db.UpdateConfig(config))
+            {
+                this.BloqueiaAplicativo();
+            }
+            else
+            {
+                this.DisplayAlert("Erro", "Não foi possível salvar as configurações.", "Ok");
+            }
         }
 
         private void btnInventario_Clicked(object sender, EventArgs e)

@@ -11,6 +11,7 @@ using System.Net;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using System.Web;
 
 namespace WebService
 {
@@ -43,9 +44,10 @@ namespace WebService
             var context = listener.EndGetContext(result);
             listener.BeginGetContext(Answer, null);
             object answer;
+            var form = HttpUtility.ParseQueryString(new StreamReader(context.Request.InputStream).ReadToEnd());
             lock (estoques)
             {
-                answer = Page(context.Request.Url.Segments.Last(), context.Request.QueryString);
+                answer = Page(context.Request.Url.Segments.Last(), context.Request.QueryString, form);
             }
             var body = Encoding.UTF8.GetBytes(JsonSerializer.Serialize(answer));
             context.Response.ContentType = "application/json; charset=utf-8";
@@ -53,12 +55,12 @@ namespace WebService
             context.Response.Close();
         }
 
-        object Page(string page, NameValueCollection query)
+        object Page(string page, NameValueCollection query, NameValueCollection form)
         {
             switch (page)
             {
-                case "wsusuario.php":
-                    var usuario = usuarios.FirstOrDefault(u => (string)u["codusu"] == query["codusu"] && (string)u["senha"] == query["senha"]);
+                case "wsusuario.php": // the code and password come posted as a form
+                    var usuario = usuarios.FirstOrDefault(u => (string)u["codusu"] == form["codusu"] && (string)u["senha"] == form["senha"]);
                     return usuario == null
                         ? new { success = 0, message = "Usuário ou senha inválidos." }
                         : new { success = 1, usuarios = new[] { new { codusu = (string)usuario["codusu"], nome = (string)usuario["nome"] } } };

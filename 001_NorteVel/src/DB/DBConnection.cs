@@ -66,18 +66,19 @@ namespace NorteVel.DB
             }
             catch (Exception)
             {
-                return null;
+                throw;
             }                        
         }
 
-        public void UpdateConfig(Config config)
+        public bool UpdateConfig(Config config)
         {
             try
             {
                 connection.Update(config);
                 
+                return true;
             }
-            catch (Exception) { }
+            catch (Exception) { return false; }
         }
     }
 }

@@ -1,6 +1,7 @@
 using NorteVel.Models;
 using Newtonsoft.Json;
 using System;
+using System.Collections.Generic;
 using System.Net.Http;
 using System.Threading.Tasks;
 
@@ -17,8 +18,10 @@ namespace NorteVel.DB
                 this.db.CreateDataBaseConfig();
                 var config = this.db.SelectConfig();
 
-                var client = new HttpClient();
-                var response = await client.GetStringAsync("http://" + config.WebService + "wsusuario.php?codusu=" + Uri.EscapeDataString(codigo ?? string.Empty) + "&senha=" + Uri.EscapeDataString(senha ?? string.Empty));
+                using var client = new HttpClient();
+                // The code and password go in the form body, so neither shows in the URL.
+                var form = new FormUrlEncodedContent(new Dictionary<string, string> { { "codusu", codigo ?? string.Empty }, { "senha", senha ?? string.Empty } });
+                var response = await (await client.PostAsync("http://" + config.WebService + "wsusuario.php", form)).EnsureSuccessStatusCode().Content.ReadAsStringAsync();
 
                 return JsonConvert.DeserializeObject<Usuario.Units>(response);
             }
@@ -36,8 +39,8 @@ namespace NorteVel.DB
                 this.db.CreateDataBaseConfig();
                 var config = this.db.SelectConfig();
 
-                var client = new HttpClient();
-                var response = await client.GetStringAsync("http://" + config.WebService + "wsproduto.php?codbar=" + codbar);
+                using var client = new HttpClient();
+                var response = await client.GetStringAsync("http://" + config.WebService + "wsproduto.php?codbar=" + Uri.EscapeDataString(codbar));
 
                 return JsonConvert.DeserializeObject<Estoque.Units>(response);
             }
@@ -55,7 +58,7 @@ namespace NorteVel.DB
                 this.db.CreateDataBaseConfig();
                 var config = this.db.SelectConfig();
 
-                var client = new HttpClient();
+                using var client = new HttpClient();
                 var response = await client.GetStringAsync("http://" + config.WebService + "wscoleta.php?seq=" + estoque.seqproduto + "&qtd=" + estoque.qtdnova);
 
                 return JsonConvert.DeserializeObject<RespostaService>(response);
@@ -74,7 +77,7 @@ namespace NorteVel.DB
                 this.db.CreateDataBaseConfig();
                 var config = this.db.SelectConfig();
 
-                var client = new HttpClient();
+                using var client = new HttpClient();
                 var response = await client.GetStringAsync("http://" + config.WebService + "wsinventaria.php?seq=" + estoque.seq + "&sequsu=" + config.CodUsu + "&seqproduto=" + estoque.seqproduto + "&estoque=" + estoque.qtdnova + "&estoquea=" + estoque.qtd + "&empresa=" + estoque.empresa);
 
                 return JsonConvert.DeserializeObject<RespostaService>(response);
@@ -93,7 +96,7 @@ namespace NorteVel.DB
                 this.db.CreateDataBaseConfig();
                 var config = this.db.SelectConfig();
 
-                var client = new HttpClient();
+                using var client = new HttpClient();
                 var response = await client.GetStringAsync("http://" + config.WebService + "wssoma.php?seq=" + estoque.seq + "&sequsu=" + config.CodUsu + "&seqproduto=" + estoque.seqproduto + "&estoque=" + estoque.qtdnova + "&estoquea=" + estoque.qtd + "&empresa=" + estoque.empresa);
 
                 return JsonConvert.DeserializeObject<RespostaService>(response);
