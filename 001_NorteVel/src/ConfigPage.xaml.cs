@@ -27,7 +27,7 @@ namespace NorteVel
 
         /// <summary>
         /// Validates only that the address is not null or empty; whitespace or a malformed URL is
-        /// accepted. On empty input, or when the settings can't be stored, an error dialog is shown.
+        /// accepted. On empty input nothing is stored and an error dialog is shown.
         /// </summary>
         private async void btnSalvar_Clicked(object sender, EventArgs e)
         {
