@@ -40,7 +40,7 @@ namespace NorteVel
         
         private void BloqueiaAplicativo()
         {
-            this.Detail = new NavigationPage(new TelviVo());
+            this.Detail = new NavigationPage(new LogoPage());
             this.lblUsuario.Text = string.Empty;
             this.btnEntrar.IsEnabled = true;
             this.btnEntrar.IsVisible = true;

@@ -57,7 +57,7 @@ namespace NorteVel.Tests
         public void StartIsLockedWithoutUserAndUnlockedWithStoredUser()
         {
             var locked = Run("show");
-            Assert.Contains("page: MainPage > TelviVo", locked);
+            Assert.Contains("page: MainPage > LogoPage", locked);
             Assert.Contains("btnInventario: Inventario [disabled]\n", locked);
             Assert.Contains("btnEntrar: Entrar\n", locked);
             Assert.Contains("btnSair: Sair [disabled] [hidden]", locked);
@@ -91,7 +91,7 @@ namespace NorteVel.Tests
         {
             var output = Run("tap btnEntrar", "type txtCodigo 1", "type txtSenha 1234", "tap btnConfirmar", "show");
             Assert.DoesNotContain("alert:", output);
-            Assert.Contains("page: MainPage > TelviVo", output);
+            Assert.Contains("page: MainPage > LogoPage", output);
             Assert.Contains("btnInventario: Inventario\n", output);
             Assert.Contains("lblUsuario: Maria Souza", output);
             Assert.Equal("1", db.SelectConfig().CodUsu);
@@ -117,7 +117,7 @@ namespace NorteVel.Tests
         {
             LoggedIn();
             var output = Run("tap btnSair", "show");
-            Assert.Contains("page: MainPage > TelviVo", output);
+            Assert.Contains("page: MainPage > LogoPage", output);
             Assert.Contains("btnEntrar: Entrar\n", output);
             Assert.Contains("btnInventario: Inventario [disabled]", output);
             Assert.Equal("", db.SelectConfig().CodUsu);

@@ -4,11 +4,11 @@ using Xamarin.Forms.Xaml;
 namespace NorteVel
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class TelviVo : ContentPage
+    public partial class LogoPage : ContentPage
 	{
-		public TelviVo()
+		public LogoPage()
 		{
-			// Builds the page title and centred logo declared in TelviVo.xaml.
+			// Builds the page title and centred logo declared in LogoPage.xaml.
 			InitializeComponent();
 		}
 	}
