@@ -16,7 +16,7 @@ namespace NorteVel
         {
             InitializeComponent();
 
-            db.IsConnect();
+            db.Connect();
             db.CreateDataBaseConfig();
             Config config = db.SelectConfig();
 

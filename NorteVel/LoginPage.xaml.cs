@@ -16,7 +16,7 @@ namespace NorteVel
             InitializeComponent();
             // The config table is created before any login so that SelectConfig has a table to
             // read.
-            db.IsConnect();
+            db.Connect();
             db.CreateDataBaseConfig();
             service = new DataService();
         }

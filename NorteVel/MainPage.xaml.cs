@@ -13,7 +13,7 @@ namespace NorteVel
         public MainPage()
         {
             this.InitializeComponent();
-            this.db.IsConnect();
+            this.db.Connect();
             this.db.CreateDataBaseConfig();
             this.Detail = new NavigationPage(new InventarioPage());
         }

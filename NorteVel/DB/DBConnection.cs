@@ -21,7 +21,7 @@ namespace NorteVel.DB
             return db;
         }
 
-        public void IsConnect()
+        public void Connect()
         {
             if (connection == null)
             {

@@ -14,7 +14,7 @@ namespace NorteVel.DB
         {
             try
             {
-                this.db.IsConnect();
+                this.db.Connect();
                 this.db.CreateDataBaseConfig();
                 var config = this.db.SelectConfig();
 
@@ -35,7 +35,7 @@ namespace NorteVel.DB
         {
             try
             {
-                this.db.IsConnect();
+                this.db.Connect();
                 this.db.CreateDataBaseConfig();
                 var config = this.db.SelectConfig();
 
@@ -54,7 +54,7 @@ namespace NorteVel.DB
         {
             try
             {
-                this.db.IsConnect();
+                this.db.Connect();
                 this.db.CreateDataBaseConfig();
                 var config = this.db.SelectConfig();
 
@@ -73,7 +73,7 @@ namespace NorteVel.DB
         {
             try
             {
-                this.db.IsConnect();
+                this.db.Connect();
                 this.db.CreateDataBaseConfig();
                 var config = this.db.SelectConfig();
 
@@ -92,7 +92,7 @@ namespace NorteVel.DB
         {
             try
             {
-                this.db.IsConnect();
+                this.db.Connect();
                 this.db.CreateDataBaseConfig();
                 var config = this.db.SelectConfig();
 

@@ -18,7 +18,7 @@ namespace NorteVel.Tests
 
         public JobTests()
         {
-            db.IsConnect();
+            db.Connect();
             db.CreateDataBaseConfig();
             db.connection.DeleteAll<Config>();
             Store(config => config.WebService = $"127.0.0.1:{port}/du/inventario/");
