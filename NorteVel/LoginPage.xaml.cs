@@ -1,5 +1,4 @@
 using NorteVel.DB;
-using Newtonsoft.Json;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -56,7 +55,7 @@ namespace NorteVel
                     await DisplayAlert("Login", "Os campos não podem estar vazios.", "Ok");
                 }
             }
-            catch (System.Net.Http.HttpRequestException ex)
+            catch (System.Net.Http.HttpRequestException)
             {
                 indLoading.IsVisible = false;
                 await DisplayAlert("Erro", "WebService não conectado.", "Ok");

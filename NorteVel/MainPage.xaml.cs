@@ -1,14 +1,12 @@
+using NorteVel.DB;
+using System;
+using Xamarin.Forms;
+
 namespace NorteVel
 {
-    using global::System;
-    using global::System.Reflection;
-    using global::Xamarin.Forms;
-    using global::Xamarin.Forms.Xaml;
-    
-    
-    public partial class MainPage : global::Xamarin.Forms.MasterDetailPage
+    public partial class MainPage : MasterDetailPage
     {
-        public NorteVel.DB.DBConnection db = NorteVel.DB.DBConnection.Instance();
+        public DBConnection db = DBConnection.Instance();
         
         public MainPage()
         {
