@@ -22,7 +22,7 @@ namespace NorteVel
 
             txtWebService.Text = config.WebService;
             // Any nonzero stored value turns the switch on; saving writes back only 0 or 1.
-            cbMostraPreco.IsChecked = config.MostraPreco == 0 ? false : true;
+            cbMostraPreco.IsChecked = config.MostraPreco != 0;
         }
 
         /// <summary>
@@ -36,7 +36,7 @@ namespace NorteVel
                 // Re-reads the stored row so fields other than these two keep their saved values.
                 Config config = db.SelectConfig();
                 config.WebService = txtWebService.Text;
-                config.MostraPreco = cbMostraPreco.IsChecked == false ? 0 : 1;
+                config.MostraPreco = cbMostraPreco.IsChecked ? 1 : 0;
                 if (db.UpdateConfig(config))
                 {
                     DependencyService.Get<IMessage>().ShortAlert("Configurações salvas com sucesso.");

@@ -23,7 +23,7 @@ namespace NorteVel
             BloqueiaCampos();
             LimpaCampos();
             // Price and cost appear only when the stored config flag is exactly 1.
-            MostraPreco(config.MostraPreco == 1 ? true : false);
+            MostraPreco(config.MostraPreco == 1);
         }
 
         private void LiberaCampos()
@@ -83,7 +83,7 @@ namespace NorteVel
                     BloqueiaCampos();
                 }
             }
-            catch (System.Net.Http.HttpRequestException n)
+            catch (System.Net.Http.HttpRequestException)
             {
                 indLoading.IsVisible = false;
                 await DisplayAlert("Erro", "WebService não conectado.", "Ok");
@@ -154,7 +154,7 @@ namespace NorteVel
                     await DisplayAlert("Erro", "Quantidade não pode ser vazia.", "Ok");
                 }
             }
-            catch (System.Net.Http.HttpRequestException n)
+            catch (System.Net.Http.HttpRequestException)
             {
                 indLoading.IsVisible = false;
                 await DisplayAlert("Erro", "WebService não conectado.", "Ok");
@@ -190,10 +190,9 @@ namespace NorteVel
         async Task OpenScan()
         {
             var scanner = DependencyService.Get<IQrCodeScanningService>();
-            var result = await scanner.ScanAsync();
-            if (!string.IsNullOrEmpty(result))
+            var codbar = await scanner.ScanAsync();
+            if (!string.IsNullOrEmpty(codbar))
             {
-                var codbar = result;
                 txtCodBar.Text = codbar;
                 try
                 {
@@ -212,7 +211,7 @@ namespace NorteVel
                         BloqueiaCampos();
                     }
                 }
-                catch (System.Net.Http.HttpRequestException n)
+                catch (System.Net.Http.HttpRequestException)
                 {
                     await DisplayAlert("Erro", "WebService não conectado.", "Ok");
                     LimpaCampos();

@@ -37,7 +37,7 @@ namespace NorteVel.DB
                 
                 return true;
             }
-            catch(Exception e)
+            catch (Exception)
             {
                 return false;
             }
