@@ -53,21 +53,14 @@ namespace NorteVel.DB
         }
         public Config SelectConfig()
         {
-            try
+            List<Config> myList = connection.Table<Config>().ToList();
+            if (myList.Count == 0)
             {
-                List<Config> myList = connection.Table<Config>().ToList();
-                if (myList.Count == 0)
-                {
-                    InsertConfigPadrao();
-                    myList = connection.Table<Config>().ToList();
-                }
-
-                return myList[0];
+                InsertConfigPadrao();
+                myList = connection.Table<Config>().ToList();
             }
-            catch (Exception)
-            {
-                throw;
-            }                        
+
+            return myList[0];
         }
 
         public bool UpdateConfig(Config config)
